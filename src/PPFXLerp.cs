@@ -145,7 +145,12 @@ public static class PPFXLerp //Lerp between volume profiles
         }
 
         // The volume ends on the TO asset itself, not the copy, so the exact target values replace
-        // the last partial step.
+        // the last partial step, and the copies made by SetPPFXLerp are destroyed.
+        if (volume.profile != tProfile)
+        {
+            volume.profile.components.ForEach(UnityEngine.Object.Destroy);
+            UnityEngine.Object.Destroy(volume.profile);
+        }
         volume.profile = tProfile; //make sure our new profile is the one accurately set...
         volume.weight = tWeight; //set the weight to final...
 

@@ -91,6 +91,10 @@ public class TWColliderLerper : MonoBehaviour
             }
             await Task.Delay(1); //delay a tick (:
         }
+        if (!pastMid) //no tick fell past half: a duration of 0, or a frame longer than the second half
+        {
+            FlipColliders();
+        }
         busy = false;
     }
 

@@ -94,15 +94,17 @@ public class TWMusicLerper : MonoBehaviour
             await Task.Delay(1); //delay a tick (:
         }
 
-        // The outgoing track is muted, not stopped, so it keeps its playback position. Muting also
-        // covers any volume left by the last step, whose fraction stays below 1.
+        // The outgoing track is muted, not stopped, so it keeps its playback position. The incoming
+        // one is set to its full volume, which the last step's fraction stays below.
         if (flip)
         {
             sourceA.mute = true;
+            sourceB.volume = songBVolume;
         }
         else
         {
             sourceB.mute = true;
+            sourceA.volume = songAVolume;
         }
         busy = false; //set our flag!
     }

@@ -23,10 +23,11 @@ public abstract class SceneTest
     // pool threads a small machine starts with busy
     static SceneTest() => ThreadPool.SetMinThreads(16, 16);
 
-    protected SceneTest()
+    protected SceneTest(float transitionTime = 0.3f)
     {
         SceneManager.LoadScene("Test");
         demo = new Demo();
+        demo.root.GetComponent<SwitchKey>().transitionTime = transitionTime;
         Engine.RunFor(0.1f);
     }
 
@@ -89,10 +90,10 @@ public class SwitchTests : SceneTest
         Until(() => b.volume > 0);
         Assert.Equal(1f, a.volume + b.volume, 3);
         Until(() => a.mute);
-        Assert.True(a.volume < 0.5f && b.volume > 0.5f && !b.mute);
+        Assert.True(a.volume < 0.5f && b.volume == 1 && !b.mute);
         Press();
         Until(() => b.mute);
-        Assert.True(a.volume > 0.5f && b.volume < 0.5f && !a.mute);
+        Assert.True(a.volume == 1 && b.volume < 0.5f && !a.mute);
     }
 
     [Fact]
@@ -128,6 +129,20 @@ public class SwitchTests : SceneTest
         Press();
         Until(() => demo.volume.profile == demo.profileA);
         Assert.Equal(Demo.intensityA, demo.volume.weight);
+    }
+}
+
+public class ZeroTimeTests : SceneTest
+{
+    public ZeroTimeTests() : base(0) { }
+
+    [Fact]
+    public void CollidersAndSongsSwitchAtOnce()
+    {
+        Press();
+        Engine.RunFor(0.1f);
+        AssertUniverseAOn(true);
+        Assert.Equal((true, 1f), (demo.songs[0].mute, demo.songs[1].volume));
     }
 }
 
