@@ -101,9 +101,8 @@ public static class PPFXLerp //Lerp between volume profiles
                 {
                     continue;
                 }
-                var currentField = field;
                 //add parameter to mapping
-                mapping.Add(new PPFXLerpData((FloatParameter)currentField.GetValue(currentComp), ((FloatParameter)currentField.GetValue(fromComp)).value, ((FloatParameter)currentField.GetValue(toComp)).value));
+                mapping.Add(new PPFXLerpData((FloatParameter)field.GetValue(currentComp), ((FloatParameter)field.GetValue(fromComp)).value, ((FloatParameter)field.GetValue(toComp)).value));
             }
         }
     }
@@ -119,7 +118,6 @@ public static class PPFXLerp //Lerp between volume profiles
         }
         running = true;
 
-        float dur = lerpDuration; //the length, in seconds, of the duration
         float startTime = Time.time; //take note of the starting time
 
         // With a duration of 0 the loop never runs, and the volume jumps straight to the TO
@@ -136,10 +134,10 @@ public static class PPFXLerp //Lerp between volume profiles
                 float to = mapping[i].to;
                 if (from != to) //if they're the same, it's irrelevant...
                 {
-                    p.Interp(from, to, dt / dur);
+                    p.Interp(from, to, dt / lerpDuration);
                 }
             }
-            volume.weight = Mathf.Lerp(fWeight, tWeight, dt / dur); //lerp the weight
+            volume.weight = Mathf.Lerp(fWeight, tWeight, dt / lerpDuration); //lerp the weight
 
             await Task.Delay(1); //delay a tick (:
         }
