@@ -57,11 +57,11 @@ public class TWMusicLerper : MonoBehaviour
                 return;
             }
             flip = !flip;
-            DoSFXLerp();
+            DoMusicLerp();
         }
     }
 
-    async void DoSFXLerp()
+    async void DoMusicLerp()
     {
         if (busy) //don't call this fn while it's already running...
         {
