@@ -43,6 +43,9 @@ public class Demo
         return profile;
     }
 
+    // The profile's one effect
+    public static ColorAdjustments Effect(VolumeProfile profile) => (ColorAdjustments)profile.components[0];
+
     // A child holding two colliders, one of them on a child of its own
     private Collider[] Universe(string name)
     {
@@ -83,7 +86,7 @@ public class Demo
         }
         if (volume.profile)
         {
-            ColorAdjustments effect = (ColorAdjustments)volume.profile.components[0];
+            ColorAdjustments effect = Effect(volume.profile);
             string asset = volume.profile == profileA ? "A" : volume.profile == profileB ? "B" : "blend";
             line += FormattableString.Invariant($" | profile {asset} weight {volume.weight:F2} saturation {effect.saturation.value:F1} postExposure {effect.postExposure.value:F2}");
         }

@@ -57,8 +57,6 @@ public abstract class SceneTest
         Assert.All(demo.collidersA, c => Assert.Equal(on, c.enabled));
         Assert.All(demo.collidersB, c => Assert.Equal(!on, c.enabled));
     }
-
-    protected ColorAdjustments Effect(VolumeProfile profile) => (ColorAdjustments)profile.components[0];
 }
 
 public class SwitchTests : SceneTest
@@ -118,14 +116,14 @@ public class SwitchTests : SceneTest
         float start = Time.time;
         Until(() => demo.volume.weight < Demo.intensityA);
         float part = (Time.time - start) / 0.3f;
-        ColorAdjustments blend = Effect(demo.volume.profile);
+        ColorAdjustments blend = Demo.Effect(demo.volume.profile);
         Assert.Equal(Mathf.Lerp(Demo.intensityA, Demo.intensityB, part), demo.volume.weight, 3);
         Assert.Equal(-100f * part, blend.saturation.value, 2);
         Assert.Equal(1.5f * part, blend.postExposure.value, 3);
         Until(() => demo.volume.profile == demo.profileB);
         Assert.Equal(Demo.intensityB, demo.volume.weight);
-        Assert.Equal((0f, 0f), (Effect(demo.profileA).saturation.value, Effect(demo.profileA).postExposure.value));
-        Assert.Equal((-100f, 1.5f), (Effect(demo.profileB).saturation.value, Effect(demo.profileB).postExposure.value));
+        Assert.Equal((0f, 0f), (Demo.Effect(demo.profileA).saturation.value, Demo.Effect(demo.profileA).postExposure.value));
+        Assert.Equal((-100f, 1.5f), (Demo.Effect(demo.profileB).saturation.value, Demo.Effect(demo.profileB).postExposure.value));
         Press();
         Until(() => demo.volume.profile == demo.profileA);
         Assert.Equal(Demo.intensityA, demo.volume.weight);
